@@ -239,7 +239,7 @@ namespace SpindleSSMSAddIn10
     /// </summary>
     public IntPtr Handle
     {
-      get { return new IntPtr(_applicationObject.MainWindow.HWnd); }
+      get { return _applicationObject.MainWindow.HWnd; }
     }
 
     #endregion
