@@ -7,7 +7,7 @@ namespace SpindleSSMSAddInCore
   /// <summary>Writes each table's CREATE TABLE script into a folder.</summary>
   public class ScriptForm : Form
   {
-    private readonly TextBox _folder = new TextBox { Dock = DockStyle.Top };
+    private readonly TextBox _folder = new TextBox { Dock = DockStyle.Bottom };
     private readonly Label _message = new Label { Dock = DockStyle.Fill, Text = "Folder:" };
 
     public ScriptForm(string dbName, string connectionString) : this("Script", dbName, connectionString)
