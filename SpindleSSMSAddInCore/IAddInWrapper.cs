@@ -10,7 +10,6 @@ namespace SpindleSSMSAddInCore
     string AppName { get; }
   }
 
-  /// <summary>The text of one query window.</summary>
   public interface IDocumentWrapper
   {
     string Text { get; set; }

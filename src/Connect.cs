@@ -66,7 +66,8 @@ namespace SpindleSSMSAddIn10
           }
           // The menu item is attached on every selection change because each node has its own menu
           // handler.
-          tree.AfterSelect += (sender, e) => CreateMenuHandler();
+          ei = typeof(TreeView).GetEvent("AfterSelect");
+          ei.AddEventHandler(objectExplorerContext = tree, del = new TreeViewEventHandler((sender, e) => CreateMenuHandler()));
           CreateSingleScripterMenuItem();
       }
       catch (Exception ex)

@@ -1,5 +1,4 @@
-# Installs what the project needs from Debian, starts MariaDB (the stand-in for SQL Server) and
-# loads stubs/mariadb.sql. Run once per machine, as root.
+# Installs what the project needs, starts MariaDB (standing in for SQL Server), loads its data.
 set -e
 apt-get update -qq
 DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete xvfb mariadb-server >/dev/null

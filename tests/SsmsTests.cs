@@ -75,6 +75,10 @@ public class SsmsTests : IDisposable
     _ssms.RightClick(copy);
     var handler = (DefaultMenuHandler)((INodeInformation)copy).GetService(typeof(IMenuHandler));
     Assert.Same(copy, handler.Items.Cast<ToolsMenuItemBase>().Single().Parent);
+    Array custom = null;
+    _ssms.Connect.OnDisconnection(default, ref custom);
+    _ssms.RightClick(Database("spindle"));
+    Assert.Same(copy, handler.Items.Cast<ToolsMenuItemBase>().Single().Parent);
   }
 
   [Theory]

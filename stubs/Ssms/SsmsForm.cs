@@ -1,6 +1,5 @@
-// Stand-in for SQL Server Management Studio 2008, the host that loads the add-in: a window with
-// the "SQL Editor" toolbar, Object Explorer on the MariaDB server of App.config, and query windows.
-// Com stands in for the COM objects of SSMS's shell (EnvDTE, CommandBars, Shell.Interop).
+// Stand-in for SQL Server Management Studio 2008, the host that loads the add-in; Com stands in
+// for the COM objects of its shell (EnvDTE, CommandBars, Shell.Interop).
 using System;
 using System.Collections.Generic;
 using System.Data;
