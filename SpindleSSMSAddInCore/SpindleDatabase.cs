@@ -70,14 +70,18 @@ namespace SpindleSSMSAddInCore
     {
       var command = _connection.CreateCommand();
       command.CommandText = sql;
-      foreach (string name in table == null ? new[] { "@db" } : new[] { "@db", "@table" })
-      {
-        var parameter = command.CreateParameter();
-        parameter.ParameterName = name;
-        parameter.Value = name == "@db" ? _connection.Database : table;
-        command.Parameters.Add(parameter);
-      }
+      AddParameter(command, "@db", _connection.Database);
+      if (table != null)
+        AddParameter(command, "@table", table);
       return command.ExecuteReader();
+    }
+
+    private static void AddParameter(DbCommand command, string name, string value)
+    {
+      var parameter = command.CreateParameter();
+      parameter.ParameterName = name;
+      parameter.Value = value;
+      command.Parameters.Add(parameter);
     }
   }
 }
