@@ -55,6 +55,8 @@ namespace SpindleSSMSAddIn10
       EditPoint l = p.CreateEditPoint();
       // Moves a copy of the caret to the start of the word, then the selection is extended one
       // word right from there.
+      if (l.GetText(1).Trim() != "")
+        l.CharRight();
       l.WordLeft();
       selection.MoveToPoint(l);
       selection.WordRight(true, 1);

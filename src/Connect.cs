@@ -287,7 +287,7 @@ namespace SpindleSSMSAddIn10
 
           var scriptDbDlg = new ScriptForm(_dbName, _connectionString);
           scriptDbDlg.ShowDialog();
-          scriptDbDlg = null; 
+          scriptDbDlg.Dispose(); 
       }
 
       private void DeployDatabaseFrom(object sender, EventArgs e)
@@ -298,7 +298,7 @@ namespace SpindleSSMSAddIn10
           var deployDlg = new DeployForm(_dbName, _connectionString);
           deployDlg.ShowDialog();
 
-          deployDlg = null;
+          deployDlg.Dispose();
       }
 
       private void RegisterSpindle(object sender, EventArgs e)
@@ -309,7 +309,7 @@ namespace SpindleSSMSAddIn10
           {
               var reg = new RegisterForm();
               reg.ShowDialog();
-              reg = null;
+              reg.Dispose();
           }
       }
   }

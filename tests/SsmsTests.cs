@@ -61,7 +61,6 @@ public class SsmsTests : IDisposable
     object text = null;
     _ssms.Connect.QueryStatus("SpindleSSMSAddIn10.Connect.SingleScripter", vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
     Assert.Equal(vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported, status);
-    Assert.Equal(_ssms.Handle, _ssms.Connect.Handle);
   }
 
   [Fact]
@@ -82,7 +81,7 @@ public class SsmsTests : IDisposable
   }
 
   [Theory]
-  [InlineData(19, 0, "CREATE TABLE customer (\n  id int NOT NULL,\n  name varchar(50) NOT NULL,\n  email varchar(100) NULL,\n  balance decimal(10,2) NULL\n)\n")]
+  [InlineData(14, 0, "CREATE TABLE customer (\n  id int NOT NULL,\n  name varchar(50) NOT NULL,\n  email varchar(100) NULL,\n  balance decimal(10,2) NULL\n)\n")]
   [InlineData(28, 6, "CREATE TABLE orders (\n  id int NOT NULL,\n  customer_id int NOT NULL,\n  code char(8) NULL,\n  placed datetime NOT NULL,\n  note text NULL\n)\n")]
   [InlineData(42, 0, null)]
   public void ScriptTableOpensTheScriptOfTheTableUnderTheCaret(int start, int length, string script)

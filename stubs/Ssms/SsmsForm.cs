@@ -177,6 +177,9 @@ namespace Ssms
     {
       if (m == "CreateEditPoint")
         return Point<EditPoint>(box, offset);
+      if (m == "GetText")
+        return (box.Text + " ").Substring(offset, 1);
+      offset += m == "CharRight" ? 1 : 0;
       while (m == "WordLeft" && offset > 0 && char.IsWhiteSpace(box.Text[offset - 1])) offset--;
       while (m == "WordLeft" && offset > 0 && IsWordChar(box.Text[offset - 1])) offset--;
       return offset + 1;
