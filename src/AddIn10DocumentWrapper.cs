@@ -51,8 +51,7 @@ namespace SpindleSSMSAddIn10
     internal void SelectCurrentWord()
     {
       TextSelection selection = (TextSelection)_doc.Selection;
-      VirtualPoint p = selection.ActivePoint;
-      EditPoint l = p.CreateEditPoint();
+      EditPoint l = selection.ActivePoint.CreateEditPoint();
       // Moves a copy of the caret to the start of the word, then the selection is extended one
       // word right from there.
       if (l.GetText(1).Trim() != "")

@@ -42,7 +42,7 @@ namespace SpindleSSMSAddIn10
       // window's object.
       var info = factory.CurrentlyActiveWndConnectionInfo.UIConnectionInfo.Copy();
       var connection = UIConnectionInfoUtil.GetServerType(info).GetConnectionObject(info);
-      SqlScriptEditorControl editor = (SqlScriptEditorControl)factory.CreateNewBlankScript(ScriptType.Sql, factory.CurrentlyActiveWndConnectionInfo.UIConnectionGroupInfo, connection);
+      factory.CreateNewBlankScript(ScriptType.Sql, factory.CurrentlyActiveWndConnectionInfo.UIConnectionGroupInfo, connection);
       // Relies on the new script having become the active document once CreateNewBlankScript
       // returns.
       return CurrentDocument();
@@ -50,9 +50,7 @@ namespace SpindleSSMSAddIn10
 
     public IDocumentWrapper CurrentDocument()
     {
-      IScriptFactory factory = ServiceCache.ScriptFactory;
-      AddIn10DocumentWrapper wrapper = new AddIn10DocumentWrapper(_dte.ActiveDocument);
-      return wrapper;
+      return new AddIn10DocumentWrapper(_dte.ActiveDocument);
     }
 
     /// <summary>
@@ -80,8 +78,7 @@ namespace SpindleSSMSAddIn10
       // Reaches the editor control through the private field "m_Editor" by reflection; if the view
       // type lacks that field, GetField returns null and this line throws.
       Control v = (Control)view.GetType().GetField("m_Editor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view);
-      InfoShower shower = new InfoShower();
-      shower.Show(v, text);
+      new InfoShower().Show(v, text);
     }
 
     public string AppName

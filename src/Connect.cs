@@ -188,7 +188,7 @@ namespace SpindleSSMSAddIn10
                   {
                       // Every known command is always reported enabled and supported, whatever the
                       // editor state.
-                      StatusOption = (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
+                      StatusOption = vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
                       return;
                   }
               }
@@ -223,7 +223,7 @@ namespace SpindleSSMSAddIn10
 
           // Position 1 puts each button first on its toolbar, so later commands end up left of
           // earlier ones.
-          CommandBarButton button = (CommandBarButton)command.AddControl(standardToolBar, 1);
+          command.AddControl(standardToolBar, 1);
         }
       }
       catch (ArgumentException ex)
