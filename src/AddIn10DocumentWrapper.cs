@@ -51,13 +51,13 @@ namespace SpindleSSMSAddIn10
     internal void SelectCurrentWord()
     {
       TextSelection selection = (TextSelection)_doc.Selection;
-      EditPoint l = selection.ActivePoint.CreateEditPoint();
+      EditPoint wordStart = selection.ActivePoint.CreateEditPoint();
       // Moves a copy of the caret to the start of the word, then the selection is extended one
       // word right from there.
-      if (l.GetText(1).Trim() != "")
-        l.CharRight();
-      l.WordLeft();
-      selection.MoveToPoint(l);
+      if (wordStart.GetText(1).Trim() != "")
+        wordStart.CharRight();
+      wordStart.WordLeft();
+      selection.MoveToPoint(wordStart);
       selection.WordRight(true, 1);
     }
   }

@@ -69,16 +69,16 @@ namespace SpindleSSMSAddIn10
 
     public void ShowInfo(string text)
     {
-      object hierarchy = null;
+      object windowFrame = null;
       ServiceCache.VSMonitorSelection.GetCurrentElementValue(
-          (uint)VSConstants.VSSELELEMID.SEID_WindowFrame, out hierarchy);
-      IVsWindowFrame frame = (IVsWindowFrame)hierarchy;
+          (uint)VSConstants.VSSELELEMID.SEID_WindowFrame, out windowFrame);
+      IVsWindowFrame frame = (IVsWindowFrame)windowFrame;
       object view;
       frame.GetProperty((int)__VSFPROPID.VSFPROPID_DocView, out view);
       // Reaches the editor control through the private field "m_Editor" by reflection; if the view
       // type lacks that field, GetField returns null and this line throws.
-      Control v = (Control)view.GetType().GetField("m_Editor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view);
-      new InfoShower().Show(v, text);
+      Control editor = (Control)view.GetType().GetField("m_Editor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view);
+      new InfoShower().Show(editor, text);
     }
 
     public string AppName

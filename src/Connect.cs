@@ -92,23 +92,23 @@ namespace SpindleSSMSAddIn10
       try
       {
         var item = new SpindleMenuItem();
-        var h = node.GetService(typeof(IMenuHandler));
+        var menuHandler = node.GetService(typeof(IMenuHandler));
 
         Assembly assembly = Assembly.Load("ObjectExplorer");
-        Type t = assembly.GetType("Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.DefaultMenuHandler");
+        Type handlerType = assembly.GetType("Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.DefaultMenuHandler");
         // menuItemsInOrder is a private list of DefaultMenuHandler read by reflection; renaming it
         // in the host breaks this with an exception that is caught below.
-        FieldInfo menuField = t.GetField("menuItemsInOrder", BindingFlags.Instance | BindingFlags.NonPublic);
+        FieldInfo menuField = handlerType.GetField("menuItemsInOrder", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        var b = (ArrayList)menuField.GetValue(h);
+        var menuItems = (ArrayList)menuField.GetValue(menuHandler);
 
         // Prevents adding a second copy when the same node is selected again; the existing item is
         // pointed at the newly selected node.
-        var existingItem = b.ToArray().OfType<SpindleMenuItem>().FirstOrDefault();
+        var existingItem = menuItems.ToArray().OfType<SpindleMenuItem>().FirstOrDefault();
         if (existingItem == null)
         {
           existingItem = item;
-          b.Add(item);
+          menuItems.Add(item);
         }
 
         existingItem.Parent = node;
@@ -204,7 +204,7 @@ namespace SpindleSSMSAddIn10
 
         foreach (var cmd in SpindleCommandsFactory.Commands)
         {
-          CommandBar standardToolBar = ((CommandBars)_applicationObject.CommandBars)[cmd.CommandBar];
+          CommandBar commandBar = ((CommandBars)_applicationObject.CommandBars)[cmd.CommandBar];
           Command command = null;
           try
           {
@@ -223,7 +223,7 @@ namespace SpindleSSMSAddIn10
 
           // Position 1 puts each button first on its toolbar, so later commands end up left of
           // earlier ones.
-          command.AddControl(standardToolBar, 1);
+          command.AddControl(commandBar, 1);
         }
       }
       catch (ArgumentException ex)
@@ -280,22 +280,22 @@ namespace SpindleSSMSAddIn10
 
       private void ScriptDatabaseTo(object sender, EventArgs e)
       {
-          string _dbName = base.Parent.Name;
+          string dbName = base.Parent.Name;
           // Uses the node's own connection, not the active query window, so dialogs target the
           // right-clicked database.
-          string _connectionString = base.Parent.Connection.ConnectionString;
+          string connectionString = base.Parent.Connection.ConnectionString;
 
-          var scriptDbDlg = new ScriptForm(_dbName, _connectionString);
+          var scriptDbDlg = new ScriptForm(dbName, connectionString);
           scriptDbDlg.ShowDialog();
           scriptDbDlg.Dispose(); 
       }
 
       private void DeployDatabaseFrom(object sender, EventArgs e)
       {
-          string _dbName = base.Parent.Name;
-          string _connectionString = base.Parent.Connection.ConnectionString;
+          string dbName = base.Parent.Name;
+          string connectionString = base.Parent.Connection.ConnectionString;
 
-          var deployDlg = new DeployForm(_dbName, _connectionString);
+          var deployDlg = new DeployForm(dbName, connectionString);
           deployDlg.ShowDialog();
 
           deployDlg.Dispose();
