@@ -28,7 +28,7 @@ namespace SpindleSSMSAddIn10
         TextSelection selection = (TextSelection)_doc.Selection;
         // Insert replaces the current selection with the value; with nothing selected it is
         // inserted at the caret.
-        selection.Insert(value, 1);
+        selection.Insert(value, (int)vsInsertFlags.vsInsertFlagsCollapseToEnd);
       }
     }
 
